@@ -34,6 +34,23 @@ namespace HelpDesk.Tests
             return dni;
         }
 
+        public static async Task<long> CrearConsultaAsync(WebApplicationFactory<Program> fabrica, string dni, string fecha, int estado, string observacion = "")
+        {
+            return Convert.ToInt64(await EjecutarAsync(fabrica, @"INSERT INTO tb_registros (fecha, hora, tipopregunta, observacion, archivo, dni, dni_monitor, estado)
+                VALUES (@p0, '10:00:00', 'Prueba', @p1, '', @p2, '', @p3); SELECT LAST_INSERT_ID();", fecha, observacion, dni, estado));
+        }
+
+        // Carpeta del proyecto, donde está el Maildir del SMTP sustituto (stubs/maildir).
+        public static string Raiz()
+        {
+            var carpeta = new DirectoryInfo(AppContext.BaseDirectory);
+            while (!Directory.Exists(Path.Combine(carpeta.FullName, "stubs")))
+            {
+                carpeta = carpeta.Parent!;
+            }
+            return carpeta.FullName;
+        }
+
         public static string Token(string html)
         {
             return Regex.Match(html, "name=\"__RequestVerificationToken\" type=\"hidden\" value=\"([^\"]+)\"").Groups[1].Value;

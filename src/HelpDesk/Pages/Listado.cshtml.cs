@@ -413,10 +413,10 @@ namespace HelpDesk.Pages
             {
                 ServicePointManager.SecurityProtocol = SecurityProtocolType.Tls12;
 
-                string host = "mail.helpdesk.example";
-                int port = 587;
+                string host = _configuration["Smtp:Host"] ?? string.Empty;
+                int port = _configuration.GetValue<int>("Smtp:Port");
                 string fromEmail = "helpdesk@helpdesk.example";
-                string clave = "<SMTP_PASSWORD>";
+                string clave = _configuration["Smtp:Clave"] ?? string.Empty;
 
                 using (MailMessage mail = new MailMessage())
                 {
