@@ -32,7 +32,7 @@ namespace HelpDesk.Tests
             string deDite = await (await Ayuda.IniciarSesionAsync(_fabrica, dite)).GetStringAsync("/Listado");
 
             Assert.Equal(10, Regex.Matches(pagina1, "name=\"idConsulta\"").Count);
-            Assert.Equal(1, Regex.Matches(pagina2, "name=\"idConsulta\"").Count);
+            Assert.Single(Regex.Matches(pagina2, "name=\"idConsulta\""));
             Assert.DoesNotContain("obs-" + otro, pagina1 + pagina2);
             Assert.Contains("obs-" + otro, deDite);
         }
