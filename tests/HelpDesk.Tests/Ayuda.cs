@@ -56,16 +56,16 @@ namespace HelpDesk.Tests
             return Regex.Match(html, "name=\"__RequestVerificationToken\" type=\"hidden\" value=\"([^\"]+)\"").Groups[1].Value;
         }
 
-        public static async Task<HttpResponseMessage> EnviarAsync(HttpClient cliente, string pagina, string url, Dictionary<string, string> campos)
+        public static async Task<HttpResponseMessage> EnviarAsync(HttpClient cliente, string url, Dictionary<string, string> campos)
         {
-            campos["__RequestVerificationToken"] = Token(await cliente.GetStringAsync(pagina));
+            campos["__RequestVerificationToken"] = Token(await cliente.GetStringAsync(url.Split('?')[0]));
             return await cliente.PostAsync(url, new FormUrlEncodedContent(campos));
         }
 
         public static async Task<HttpClient> IniciarSesionAsync(WebApplicationFactory<Program> fabrica, string dni, string clave = "secreta")
         {
             var cliente = fabrica.CreateClient(new WebApplicationFactoryClientOptions { AllowAutoRedirect = false });
-            await EnviarAsync(cliente, "/Login", "/Login", new Dictionary<string, string> { ["Dni"] = dni, ["Clave"] = clave });
+            await EnviarAsync(cliente, "/Login", new Dictionary<string, string> { ["Dni"] = dni, ["Clave"] = clave });
             return cliente;
         }
     }

@@ -92,7 +92,7 @@ namespace HelpDesk.Tests
             string dni = await Ayuda.CrearUsuarioAsync(_fabrica, "Usuario Sin Tipo");
             var cliente = await Ayuda.IniciarSesionAsync(_fabrica, dni);
 
-            var respuesta = await Ayuda.EnviarAsync(cliente, "/Listado", "/Listado?handler=GuardarConsulta",
+            var respuesta = await Ayuda.EnviarAsync(cliente, "/Listado?handler=GuardarConsulta",
                 new Dictionary<string, string> { ["TipoPregunta"] = "", ["DniMonitor"] = dni, ["Observacion"] = "x" });
 
             Assert.Matches("<dialog open=\"open\">\\s*<p>Por favor seleccione un tipo de pregunta.</p>", await respuesta.Content.ReadAsStringAsync());
@@ -111,7 +111,7 @@ namespace HelpDesk.Tests
 
             foreach (long id in new[] { propia, ajena })
             {
-                await Ayuda.EnviarAsync(cliente, "/Listado", "/Listado?handler=Eliminar", new Dictionary<string, string> { ["idConsulta"] = id.ToString() });
+                await Ayuda.EnviarAsync(cliente, "/Listado?handler=Eliminar", new Dictionary<string, string> { ["idConsulta"] = id.ToString() });
             }
 
             Assert.Equal(0L, await Ayuda.EjecutarAsync(_fabrica, "SELECT COUNT(*) FROM tb_registros WHERE id = @p0", propia));
@@ -125,7 +125,7 @@ namespace HelpDesk.Tests
             string dni = await Ayuda.CrearUsuarioAsync(_fabrica, "Usuario Salida");
             var cliente = await Ayuda.IniciarSesionAsync(_fabrica, dni);
 
-            await Ayuda.EnviarAsync(cliente, "/Listado", "/Listado?handler=CerrarSesion", new Dictionary<string, string>());
+            await Ayuda.EnviarAsync(cliente, "/Listado?handler=CerrarSesion", new Dictionary<string, string>());
             var respuesta = await cliente.GetAsync("/Listado");
 
             Assert.Equal(HttpStatusCode.Redirect, respuesta.StatusCode);

@@ -30,8 +30,8 @@ namespace HelpDesk.Tests
             string dni = await Ayuda.CrearUsuarioAsync(_fabrica, "Jorge Huamán");
             var cliente = _fabrica.CreateClient(new WebApplicationFactoryClientOptions { AllowAutoRedirect = false });
 
-            var incorrecta = await Ayuda.EnviarAsync(cliente, "/Login", "/Login", new Dictionary<string, string> { ["Dni"] = dni, ["Clave"] = "otra" });
-            var vacia = await Ayuda.EnviarAsync(cliente, "/Login", "/Login", new Dictionary<string, string> { ["Dni"] = dni, ["Clave"] = "" });
+            var incorrecta = await Ayuda.EnviarAsync(cliente, "/Login", new Dictionary<string, string> { ["Dni"] = dni, ["Clave"] = "otra" });
+            var vacia = await Ayuda.EnviarAsync(cliente, "/Login", new Dictionary<string, string> { ["Dni"] = dni, ["Clave"] = "" });
 
             Assert.Contains("DNI o clave incorrectos.", await incorrecta.Content.ReadAsStringAsync());
             Assert.Contains("Ingrese su DNI y su clave.", await vacia.Content.ReadAsStringAsync());
