@@ -27,9 +27,10 @@ app.UseStaticFiles(new StaticFileOptions
 {
     OnPrepareResponse = ctx =>
     {
-        // Los adjuntos subidos se sirven sin ejecutar scripts ni detectar el tipo por contenido
+        // Los adjuntos subidos se descargan, sin mostrarse en el sitio, ejecutar scripts ni detectar el tipo por contenido
         if (ctx.Context.Request.Path.StartsWithSegments("/uploads"))
         {
+            ctx.Context.Response.Headers["Content-Disposition"] = "attachment";
             ctx.Context.Response.Headers["X-Content-Type-Options"] = "nosniff";
             ctx.Context.Response.Headers["Content-Security-Policy"] = "script-src 'none'";
         }

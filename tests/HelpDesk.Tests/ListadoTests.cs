@@ -80,6 +80,7 @@ namespace HelpDesk.Tests
             Assert.EndsWith("_adjunto.txt", archivo);
             var descarga = await cliente.GetAsync("/uploads/" + archivo);
             Assert.Equal("contenido adjunto", await descarga.Content.ReadAsStringAsync());
+            Assert.Equal("attachment", descarga.Content.Headers.ContentDisposition!.DispositionType);
             Assert.Equal("nosniff", descarga.Headers.GetValues("X-Content-Type-Options").Single());
             Assert.Equal("script-src 'none'", descarga.Headers.GetValues("Content-Security-Policy").Single());
             Assert.Contains(Directory.GetFiles(Path.Combine(Ayuda.Raiz(), "stubs", "maildir", "new")).Select(File.ReadAllText),
