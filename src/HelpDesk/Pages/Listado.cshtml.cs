@@ -103,14 +103,14 @@ namespace HelpDesk.Pages
             {
                 try
                 {
-                    string wwwroot = Path.Combine(_environment.WebRootPath, "uploads");
-                    if (!Directory.Exists(wwwroot))
+                    string carpetaUploads = Path.Combine(_environment.WebRootPath, "uploads");
+                    if (!Directory.Exists(carpetaUploads))
                     {
-                        Directory.CreateDirectory(wwwroot);
+                        Directory.CreateDirectory(carpetaUploads);
                     }
 
                     nombreArchivo = DateTime.Now.ToString("yyyyMMddHHmmss_") + Path.GetFileName(ArchivoAdjunto.FileName);
-                    string rutaArchivo = Path.Combine(wwwroot, nombreArchivo);
+                    string rutaArchivo = Path.Combine(carpetaUploads, nombreArchivo);
 
                     using (var stream = new FileStream(rutaArchivo, FileMode.Create))
                     {
