@@ -215,8 +215,8 @@ namespace HelpDesk.Pages
         {
             DniUsuario = User.FindFirstValue(ClaimTypes.NameIdentifier) ?? string.Empty;
             NombreUsuario = User.Identity?.Name ?? "USUARIO";
-            string? ditClaim = User.FindFirstValue("UsuarioDite");
-            EsDite = !string.IsNullOrEmpty(ditClaim) ? Convert.ToInt32(ditClaim) : 0;
+            string? diteClaim = User.FindFirstValue("UsuarioDite");
+            EsDite = !string.IsNullOrEmpty(diteClaim) ? Convert.ToInt32(diteClaim) : 0;
         }
 
         private async Task CargarTodoAsync()
